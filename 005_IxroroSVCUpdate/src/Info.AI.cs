@@ -1,0 +1,7 @@
+namespace Ixroro.SVC.Update
+{
+    public enum InfoLevel
+    {
+        Information, Important, Urgent
+    }
+}
