@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using Ixroro.Configuration.Conf;
+using static Ixroro.Configuration.Conf;
 using Ixroro.SVC.Update.XML;
 using Ixroro.Tools;
 using System;

@@ -113,7 +113,7 @@ namespace Ixroro.Tools
         public static String DateToBase32String(DateTime date)
         {
             // Each of the eight digits maps to a letter from 'A' to 'J', e.g. 20240105 gives
-            // "CACEAABF".
+            // "CACEABAF".
             var dateString = date.ToString("yyyyMMdd");
             var result = new System.Text.StringBuilder();
             for (int i = 0; i <= 7; i++)

@@ -69,7 +69,7 @@ namespace Ixroro.Tools
             {
                 throw new ArgumentNullException("toPath");
             }
-            Uri tPfrom = new Uri(fromPath);
+            Uri tPfrom = new Uri(new Uri(toPath), fromPath);
             Uri tPto = new Uri(toPath);
             string strRelC = Uri.UnescapeDataString(tPfrom.MakeRelativeUri(tPto).ToString());
             // Wrapped in separators so the result can be joined straight to a file name.

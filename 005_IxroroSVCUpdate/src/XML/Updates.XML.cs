@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixroro.SVC.Utils;
 using System.Xml.Serialization;
 
 namespace Ixroro.SVC.Update.XML
@@ -161,14 +160,14 @@ namespace Ixroro.SVC.Update.XML
 
         public void IsUpToDate()
         {
-            if (Logger.Niveau == Logger.Level.DEBUG)
+            if (Logger.Niveau == Logger.Level.DEBG)
             {
                 Logger.Debug("UpdateXML.File IsUpToDate()", Updates.UPGDIRTMP + Url);
             }
             if (!IsInsideDirectory(Updates.UPGDIR, Url) || !IsInsideDirectory(Updates.UPGDIRTMP, Url))
             {
                 this.Action = FileAction.Nothing;
-                if (Logger.Niveau == Logger.Level.DEBUG)
+                if (Logger.Niveau == Logger.Level.DEBG)
                 {
                     Logger.Debug("UpdateXML.File.IsUpToDate", "Action => " + this.Action.ToString());
                 }
@@ -177,7 +176,7 @@ namespace Ixroro.SVC.Update.XML
             this.Action = FileAction.DownloadInstall;
             if (System.IO.File.Exists(Updates.UPGDIRTMP + Url))
             {
-                if (Logger.Niveau == Logger.Level.DEBUG)
+                if (Logger.Niveau == Logger.Level.DEBG)
                 {
                     Logger.Debug("UpdateXML.File.IsUpToDate", "MD57z LocalTmp = " + Utils.GetMD5(new System.IO.FileInfo(Updates.UPGDIRTMP + Url)).ToLower() + " == " + MD57z.ToLower() + " MD57z distante");
                 }
@@ -189,7 +188,7 @@ namespace Ixroro.SVC.Update.XML
             if (System.IO.File.Exists(Updates.UPGDIR + Url))
             {
 
-                if (Logger.Niveau == Logger.Level.DEBUG)
+                if (Logger.Niveau == Logger.Level.DEBG)
                 {
                     Logger.Debug("UpdateXML.File.IsUpToDate", "MD57z Local = " + Utils.GetMD5(new System.IO.FileInfo(Updates.UPGDIR + Url)).ToLower() + " == " + MD57z.ToLower() + " MD57z distante");
                 }
@@ -199,7 +198,7 @@ namespace Ixroro.SVC.Update.XML
                 }
 
             }
-            if (Logger.Niveau == Logger.Level.DEBUG)
+            if (Logger.Niveau == Logger.Level.DEBG)
             {
                 Logger.Debug("UpdateXML.File.IsUpToDate", "Action => " + this.Action.ToString());
             }
@@ -383,14 +382,14 @@ namespace Ixroro.SVC.Update.XML
 
         public void IsUpToDate()
         {
-            if (Logger.Niveau == Logger.Level.DEBUG)
+            if (Logger.Niveau == Logger.Level.DEBG)
             {
                 Logger.Debug("Update.XML.Setup.IsUpToDate", Name);
             }
             if (!IsInsideDirectory(Updates.UPGDIR, Url) || !IsInsideDirectory(Updates.UPGDIRTMP, Url))
             {
                 this._action = SetupAction.Nothing;
-                if (Logger.Niveau == Logger.Level.DEBUG)
+                if (Logger.Niveau == Logger.Level.DEBG)
                 {
                     Logger.Debug("UpdateXML.Setup.IsUpToDate", "Action => " + this._action.ToString());
                 }
@@ -400,7 +399,7 @@ namespace Ixroro.SVC.Update.XML
 
             if( System.IO.File.Exists( Updates.UPGDIR+Url) )
             {
-                if( Logger.Niveau == Logger.Level.DEBUG ) {
+                if( Logger.Niveau == Logger.Level.DEBG ) {
                     Logger.Debug("UpdateXML.Setup.IsUpToDate", (String.Format("MD5 Local = {0}", Utils.GetMD5(new System.IO.FileInfo(Updates.UPGDIR + Url)).ToLower())));
                 }
                     if ( Utils.GetMD5( new System.IO.FileInfo( Updates.UPGDIR+Url ) ).ToLower()==MD5.ToLower() ) 
@@ -411,7 +410,7 @@ namespace Ixroro.SVC.Update.XML
             } 
                 if( System.IO.File.Exists( Updates.UPGDIRTMP+Url) )
             {
-                if (Logger.Niveau == Logger.Level.DEBUG)
+                if (Logger.Niveau == Logger.Level.DEBG)
                 {
                                         Logger.Debug("UpdateXML.Setup.IsUpToDate", "MD5 LocalTmp = " + Utils.GetMD5(new System.IO.FileInfo(Updates.UPGDIRTMP + Url)).ToLower() + " == " + MD5.ToLower() + " MD5 distante");
 
@@ -422,7 +421,7 @@ namespace Ixroro.SVC.Update.XML
                             }
 
             }
-            if (Logger.Niveau == Logger.Level.DEBUG)
+            if (Logger.Niveau == Logger.Level.DEBG)
             {
                 Logger.Debug("UpdateXML.Setup.IsUpToDate", "Action => " + this._action.ToString());
             }
