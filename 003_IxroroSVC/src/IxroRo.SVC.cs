@@ -7,7 +7,7 @@ using Ixroro.SVC.WCF;
 using System.ServiceModel;
 using System.Configuration.Install;
 using System.Threading;
-using Ixroro.Configuration.Conf;
+using static Ixroro.Configuration.Conf;
 using System.Windows.Forms;
 
 namespace Ixroro.SVC

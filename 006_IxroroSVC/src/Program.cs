@@ -65,7 +65,7 @@ namespace Ixroro.SVC
             //Arrêt des apps Ixroro légères avant de déployer la mise à jour
             Trace.WriteLine("" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " Arrêt des applications Plateforme, Manager et ModulSauve");
 
-            List<string> mlapps = new List<string>(new string[] { "ixroro.wpforme", "ixroro.svc.manager", "modulsauve.exe" });
+            List<string> mlapps = new List<string>(new string[] { "ixroro.wpforme", "ixroro.svc.manager", "modulsauve" });
 
             foreach (Process p in pArray)
             {

@@ -43,8 +43,8 @@ namespace Ixroro.SVC.WCF
       private string _channel = "";
       private Dictionary<int, string> _pendingUpdate = new Dictionary<int, string>();
 
-      public enum Repeat { Always, Once }
-      public enum State { Normal, Warning, Error }
+      public enum Repeat { Always, Once, Suivant }
+      public enum State { Normal, Warning, Error, Wait }
 
       public IxroroWCF()
       {
@@ -55,6 +55,7 @@ namespace Ixroro.SVC.WCF
 
          _authorizedLogsClient = new List<int>();
          _autorisationPoste = new AutorisationPoste();
+         _blockLog = new List<BlockLog>();
 
          _statusMessage = "";
          _status = State.Normal;

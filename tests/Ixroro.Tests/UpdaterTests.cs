@@ -64,5 +64,18 @@ namespace Ixroro.Tests
             Assert.Contains("Erreur de lecture du fichier update.xml", log);
             Assert.Contains("DEPLOIEMENT DE LA MISE A JOUR REPORTE", log);
         }
+
+        [Fact]
+        public void UpdaterStopsModulSauve()
+        {
+            WriteManifest("gestion.exe", "modulsauve.exe");
+            File.Copy("/bin/sleep", Path.Combine(Dir, "modulsauve"));
+            using (var modulsauve = Process.Start(Path.Combine(Dir, "modulsauve"), "60"))
+            {
+                RunUpdater();
+                Assert.True(modulsauve.WaitForExit(5000));
+            }
+            Assert.Contains("Arrêt de modulsauve", File.ReadAllText(@"c:\euro\Ixroro.SVC.Updater.log"));
+        }
     }
 }
