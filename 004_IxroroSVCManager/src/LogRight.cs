@@ -44,11 +44,11 @@ namespace Ixroro.SVC.Manager
                 _blockLog = value;
                 if (_blockLog == null)
                 {
-                    _blockLog = new BlockLog(Logiciel.Id, Reason.NONE);
+                    _blockLog = new BlockLog(Logiciel.Id, Reason.Aucune);
                     return;
                 }
 
-                if (_blockLog.Motif != Reason.NONE)
+                if (_blockLog.Motif != Reason.Aucune)
                 {
                     Blocked = true;
                 }

@@ -17,6 +17,7 @@ using Ixroro.SVC.WCF;
 using System.Windows.Threading;
 using System.Runtime.Serialization;
 using Ixroro.SVC.Update;
+using File = System.IO.File;
 
 
 namespace Ixroro.SVC.Manager
