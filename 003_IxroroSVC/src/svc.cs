@@ -203,13 +203,17 @@ namespace Ixroro.SVC
             var authorized = Wcf.GetAuthorizedLogsClient();
             var logs = Wcf.GetUpdates().Logiciels?.Logs ?? new List<Log>();
             var files = new List<Update.XML.File>();
+            var owners = new List<Log>();
             foreach (var log in logs.Where(l => authorized.Contains(l.Id) && l.Files?.File != null))
             {
                 foreach (var file in log.Files.File)
                 {
                     file.IsUpToDate();
                     if (file.Action != Update.XML.File.FileAction.Nothing)
+                    {
                         files.Add(file);
+                        owners.Add(log);
+                    }
                 }
             }
             Wcf.SetUpdateList(files);
@@ -217,7 +221,7 @@ namespace Ixroro.SVC
             for (var i = 0; i < files.Count; i++)
             {
                 var file = files[i];
-                var log = logs.First(l => l.Id == file.LogId);
+                var log = owners[i];
                 Wcf.SetMAJProgress(i + 1);
                 if (file.Action == Update.XML.File.FileAction.DownloadInstall)
                 {

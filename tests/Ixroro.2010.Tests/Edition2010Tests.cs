@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Ixroro;
 using Ixroro.Configuration;
 using Ixroro.Insee;
+using Ixroro.Tests;
 using Xunit;
 
 namespace Ixroro2010.Tests

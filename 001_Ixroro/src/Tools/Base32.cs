@@ -12,10 +12,6 @@ namespace Ixroro.Tools
 
         public static byte[] FromBase32String(string input)
         {
-            if (input == null)
-            {
-                throw new ArgumentNullException("input");
-            }
             var bytes = new List<byte>();
             int buffer = 0;
             int bits = 0;
