@@ -62,8 +62,9 @@ namespace Ixroro.WPForme
         private void Bulletin_MouseUp(object sender, MouseButtonEventArgs e)
         {
             var file = (Ixroro.SVC.Update.XML.File)((Border)sender).DataContext;
-            if (File.Exists(@"C:" + file.Path + @"\" + file.Name))
-                Process.Start(@"C:" + file.Path + @"\" + file.Name);
+            var path = @"C:" + file.Path + @"\" + file.Name;
+            if (File.Exists(path))
+                Process.Start(path);
             e.Handled = true;
         }
     }
