@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using Ixroro;
 using Ixroro.Configuration;
 using Ixroro.Insee;
@@ -30,11 +29,7 @@ namespace Ixroro2010.Tests
 
         private static void CloseTheSite()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + FreePort());
         }
 
         private void WritePlateforme()
@@ -91,12 +86,9 @@ namespace Ixroro2010.Tests
             Logger.Init(file);
             Logger.Error("Main", "erreur");
             Logger.Debug("Main", "debug");
-            using (var reader = new StreamReader(File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                var lines = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d ERR : \[Main\] erreur$", lines[0]);
-                Assert.EndsWith(" DEBG: [Main] debug", lines[1]);
-            }
+            var lines = ReadLines(file);
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d ERR : \[Main\] erreur$", lines[0]);
+            Assert.EndsWith(" DEBG: [Main] debug", lines[1]);
             Assert.Throws<Exception>(() => Logger.Init(Path.Combine(Dir, "absent", "x.log")));
         }
 
@@ -148,8 +140,7 @@ namespace Ixroro2010.Tests
             CloseTheSite();
             Assert.Empty(conf.GetMAJ());
             Assert.False(Conf.siteUP);
-            using (var reader = new StreamReader(File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                Assert.Contains("EXPT: [GetMAJ()]", reader.ReadToEnd());
+            Assert.Contains("EXPT: [GetMAJ()]", string.Join("\n", ReadLines(file)));
         }
 
         [Fact]

@@ -7,13 +7,6 @@ namespace Ixroro.Tests
 {
     public class LoggingTests : WorkFolder
     {
-        internal static string[] ReadLines(string file)
-        {
-            using (var stream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-            using (var reader = new StreamReader(stream))
-                return reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-        }
-
         [Fact]
         public void LoggerWritesTabLinesByLevelAndClears()
         {

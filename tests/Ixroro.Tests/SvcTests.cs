@@ -32,10 +32,7 @@ namespace Ixroro.Tests
                 File.Copy(UpdateTests.DataFile(name), Path.Combine(root, "updates.example", name));
             File.WriteAllText(@"c:\euro\client.xml", ConfTests.ClientXml);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            _port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            _port = FreePort();
             var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "webserver.py");
             _server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.GetFullPath(script) + "\" " + _port + " \"" + root + "\"") { UseShellExecute = false, RedirectStandardError = true });
             _server.ErrorDataReceived += (s, e) => { };
@@ -141,7 +138,7 @@ namespace Ixroro.Tests
             Assert.Equal(IxroroWCF.Repeat.Always, repeat);
             Assert.Equal(0, service.Wcf.GetMAJProgress());
             Assert.True(service.Wcf.GetNextCheckUpdate() > DateTime.Now.AddMinutes(1));
-            Assert.Contains("Contrat refusé", string.Join("\n", LoggingTests.ReadLines(Path.Combine(Dir, "svc.log"))));
+            Assert.Contains("Contrat refusé", string.Join("\n", ReadLines(Path.Combine(Dir, "svc.log"))));
         }
 
         [Fact]
@@ -170,7 +167,7 @@ namespace Ixroro.Tests
             for (var i = 0; i < 300 && !log.Contains("Vérification terminée"); i++)
             {
                 Thread.Sleep(100);
-                if (File.Exists(@"c:\euro\upg\_svc.log")) log = string.Join("\n", LoggingTests.ReadLines(@"c:\euro\upg\_svc.log"));
+                if (File.Exists(@"c:\euro\upg\_svc.log")) log = string.Join("\n", ReadLines(@"c:\euro\upg\_svc.log"));
             }
             Process.Start("kill", File.ReadAllText("svc.lock").Trim()).WaitForExit();
             Assert.Contains("Démarrage du service IxroRo", log);
