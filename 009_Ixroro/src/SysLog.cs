@@ -163,7 +163,7 @@ namespace Ixroro
 					{
 						case Format.HTML :
 							//La création est seulement a effectuer lors de la 1ere ouverture
-							sw =System.IO.File.CreateText(LogPath+"\\"+LogName+".html");
+							sw =System.IO.File.CreateText(LogPath+"\\"+LogName+(LogName.EndsWith(".htm") || LogName.EndsWith(".html") ? "" : ".html"));
 							Style = new SysLog.CSS();
 							// The style string is only built in HTML mode; in TXT mode SysLogCSS
 							// stays null.
@@ -176,7 +176,7 @@ namespace Ixroro
 							break;
 						
 						case Format.TXT :
-							sw =System.IO.File.CreateText(LogPath+"\\"+LogName+".log");
+							sw =System.IO.File.CreateText(LogPath+"\\"+LogName+(LogName.EndsWith(".log") ? "" : ".log"));
 							// In TXT mode the creation time becomes the first buffered line.
 							Buffer.Add("Fichier créé à "+System.DateTime.Now.ToString());
 							break;

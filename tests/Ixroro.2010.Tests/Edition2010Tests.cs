@@ -109,6 +109,10 @@ namespace Ixroro2010.Tests
             var page = File.ReadAllText(Path.Combine(Dir, "logs\\journal.html"));
             Assert.Contains("<span class='Avertissement' style='padding-left:10px;'>alerte</span>", page);
             Assert.Contains("div .Avertissement { color:#FACC2E; }", page);
+
+            // A name that already carries its extension keeps it once.
+            new SysLog(Path.Combine(Dir, "logs", "suivi.html"), SysLog.Format.HTML, "Plateforme", SysLog.Infos.Date).Close();
+            Assert.True(File.Exists(Path.Combine(Dir, "logs\\suivi.html")));
         }
 
         [Fact]

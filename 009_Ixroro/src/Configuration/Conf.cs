@@ -215,6 +215,8 @@ namespace Ixroro.Configuration
                             Login = r["Login"].ToString();
                             Password = r["Password"].ToString();
                             Email = r["Email"].ToString();
+                            r.Close();
+                            oConn.Close();
 
                             Sauve();
                         }
@@ -352,6 +354,7 @@ namespace Ixroro.Configuration
                     }
 
                     siteTimeout = int.Parse((string)s.GetValue("SiteTimeout", "10000"));
+                    s.Close();
 
                 }
                 catch (Exception ex)
@@ -594,6 +597,7 @@ namespace Ixroro.Configuration
                     }
 
                 }
+                reader.Close();
             }
             catch (Exception ex)
             {
@@ -638,6 +642,7 @@ namespace Ixroro.Configuration
                         }
                     }
                 }
+                reader.Close();
             }
             catch (Exception ex)
             {

@@ -30,8 +30,8 @@ namespace Ixroro.Insee
 		
 		#region Constructeur
 		/// <summary>
-		/// Defaults stay in place when no row matches or any step fails, since every exception is
-		/// swallowed below. Canton is never assigned and stays null.
+		/// Defaults stay in place when no row matches or any step fails; a failure is logged, and
+		/// Insee stays empty unless a row was read. Canton is never assigned and stays null.
 		/// </summary>
 		public Commune(string insee)
 		{
@@ -74,8 +74,9 @@ namespace Ixroro.Insee
 				this.dbDataR.Close();
 				this.dbDataR.Dispose();
 				}
-			catch(Exception)
+			catch(Exception eX)
 				{
+					Logger.Error("Commune()", eX);
 				}
 			finally
 			{
@@ -112,7 +113,7 @@ namespace Ixroro.Insee
 				//Lire les données retournées par le reader
 				if(dbDataR.Read())
 					{
-						if (dbDataR["ARTMAJ"]!=null)
+						if (dbDataR["ARTMAJ"]!=DBNull.Value)
 						{
 							// The name comes first, then the article, separated by one space.
 							result = dbDataR["NCC"].ToString()+" "+dbDataR["ARTMAJ"].ToString();
@@ -161,7 +162,7 @@ namespace Ixroro.Insee
 				//Lire les données retournées par le reader
 				if(dbDataR.Read())
 					{
-						if (dbDataR["ARTMAJ"]!=null)
+						if (dbDataR["ARTMAJ"]!=DBNull.Value)
 						{
 							result = dbDataR["NCC"].ToString()+" "+dbDataR["ARTMAJ"].ToString();
 						}

@@ -98,10 +98,10 @@ namespace Ixroro.Insee
             if (CodePostal.Length > 1 && Arrond.Length > 0)
             {
                 // Holds AR,CT pairs, one per row whose NCC matches, in row order. Index 0 is the
-                // AR of the first match.
+                // AR of the first match; the list is empty when nothing matches.
                 ArrayList ArrondNum = GetNumsArrond(CodePostal, Arrond);
                 string requestStr = "";
-                if (ArrondNum[0].ToString().Length > 0)
+                if (ArrondNum.Count > 0 && ArrondNum[0].ToString().Length > 0)
                 {
                     if (CodePostal.Substring(0, 2) == "20")
                     {
@@ -165,6 +165,9 @@ namespace Ixroro.Insee
             if (CodePostal.Length > 1 && Canton.Length > 0)
             {
                 ArrayList ArrondNum = GetNumsArrond(CodePostal, Canton);
+                // Nothing matches the canton, or the lookup failed.
+                if (ArrondNum.Count == 0)
+                    return arr;
                 string requestStr = "";
                 // Values are collected in the order of the ? marks and bound in that order.
                 ArrayList paramValues = new ArrayList();
@@ -181,15 +184,14 @@ namespace Ixroro.Insee
                                    + " AND (CT Not In (SELECT CT FROM Insee WHERE DEP=? AND CHEFLIEU>0) OR CT=?)";
                         paramValues.Add(dept);
                         paramValues.Add(ArrondNum[0].ToString());
-                        paramValues.Add(CodePostal.Substring(0, 2));
+                        paramValues.Add(dept);
                         paramValues.Add(ArrondNum[1].ToString());
                     }
                     else
                     {
                         requestStr = "SELECT ARTMAJ,NCC FROM Insee WHERE (DEP='2A' OR DEP='2B')  AND AR=?"
-                                   + " AND (CT Not In (SELECT CT FROM Insee WHERE DEP=? AND CHEFLIEU>0) OR CT=?)";
+                                   + " AND (CT Not In (SELECT CT FROM Insee WHERE (DEP='2A' OR DEP='2B') AND CHEFLIEU>0) OR CT=?)";
                         paramValues.Add(ArrondNum[0].ToString());
-                        paramValues.Add(CodePostal.Substring(0, 2));
                         paramValues.Add(ArrondNum[1].ToString());
                     }
                 }
@@ -269,11 +271,14 @@ namespace Ixroro.Insee
                             arr.Add(dr[1].ToString() + dr[2].ToString());
                         }
                     }
+                    dr.Close();
                 }
                 catch (Exception eX)
                 {
                     Logger.Error("Insee.GetInseeCP()", eX);
                 }
+                if (DB_conn.State == ConnectionState.Open)
+                    DB_conn.Close();
             }
             return arr;
 
@@ -322,6 +327,8 @@ namespace Ixroro.Insee
                 {
                     Logger.Error("Insee.GetDept()", eX);
                 }
+                if (DB_conn.State == ConnectionState.Open)
+                    DB_conn.Close();
             }
             return deptStr;
 
@@ -471,8 +478,9 @@ namespace Ixroro.Insee
                     result = sqlCommand.ExecuteScalar().ToString();
                 }
             }
-            catch (Exception)
+            catch (Exception eX)
             {
+                Logger.Error("Insee.getPaysFromInsee()", eX);
             }
             finally
             {
@@ -520,8 +528,9 @@ namespace Ixroro.Insee
 
                 dr.Close();          
             }
-            catch (Exception)
+            catch (Exception eX)
             {
+                Logger.Error("Insee.getCommuneFromInsee()", eX);
             }
             finally
             {
