@@ -46,7 +46,7 @@ namespace Ixroro
             if (_logFilename != null)
             {
                 Trace.Listeners.Remove(_txtWriterListener);
-                Trace.Close();
+                Trace.Flush();
                 _txtWriterListener.Close();
                 _txtWriterListener.Dispose();
                 try

@@ -36,8 +36,10 @@ namespace Ixroro
             {
                 // Throws NullReferenceException when the query returns no rows, because ToString
                 // is called on a null result.
-                return (from x in new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>()
-                        select x.GetPropertyValue("Caption")).FirstOrDefault().ToString();
+                using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                using (var results = searcher.Get())
+                    return (from x in results.Cast<ManagementObject>()
+                            select x.GetPropertyValue("Caption")).FirstOrDefault().ToString();
             }
         }
 
@@ -101,10 +103,10 @@ namespace Ixroro
             // Domain groups are queried only on a server OS; on a workstation the list is empty.
             if (IsWindowsServer())
             {
-                var ctx = new PrincipalContext(ContextType.Domain);
-                var listGroupsDomain = new PrincipalSearcher(new GroupPrincipal(ctx));
-                foreach (var res in listGroupsDomain.FindAll())
-                    groupsList.Add(res.Name);
+                using (var ctx = new PrincipalContext(ContextType.Domain))
+                using (var listGroupsDomain = new PrincipalSearcher(new GroupPrincipal(ctx)))
+                    foreach (var res in listGroupsDomain.FindAll())
+                        groupsList.Add(res.Name);
             }
             return groupsList;
         }
@@ -121,13 +123,14 @@ namespace Ixroro
             usersList = new List<string>();
             if (!IsWindowsServer())
             {
-                var usersListSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_UserAccount");
-                usersListSearcher.Get().Cast<ManagementObject>().Where(
-                    u => (bool)u["LocalAccount"] &&
-                        !(bool)u["Disabled"] && !(bool)u["Lockout"] && int.Parse(u["SIDType"].ToString())== 1 &&
-                        u["Name"].ToString() != "HomeGroupUser$" && u["Name"].ToString() != "Invité"
-                        && u["Name"].ToString() != "ASPNET" && u["Name"].ToString() != "VUSR_" + Environment.MachineName).ToList().
-                        ForEach(u => usersList.Add(u["Name"].ToString().ToLower()));
+                using (var usersListSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_UserAccount"))
+                using (var users = usersListSearcher.Get())
+                    users.Cast<ManagementObject>().Where(
+                        u => (bool)u["LocalAccount"] &&
+                            !(bool)u["Disabled"] && !(bool)u["Lockout"] && int.Parse(u["SIDType"].ToString())== 1 &&
+                            u["Name"].ToString() != "HomeGroupUser$" && u["Name"].ToString() != "Invité"
+                            && u["Name"].ToString() != "ASPNET" && u["Name"].ToString() != "VUSR_" + Environment.MachineName).ToList().
+                            ForEach(u => usersList.Add(u["Name"].ToString().ToLower()));
             }
             return usersList;
         }

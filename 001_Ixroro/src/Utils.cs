@@ -18,11 +18,12 @@ namespace Ixroro
             var asciiCode = new MD5CryptoServiceProvider();
             var strHash = "";
             var hashMD5 = new byte[128];
+            FileStream myFileStream = null;
             try
             {
                 if (File.Exists(inputFile.FullName))
                 {
-                    FileStream myFileStream = File.Open(inputFile.FullName, FileMode.Open, FileAccess.Read);
+                    myFileStream = File.Open(inputFile.FullName, FileMode.Open, FileAccess.Read);
                     hashMD5 = asciiCode.ComputeHash(myFileStream);
                     foreach (var b in hashMD5)
                     {
@@ -44,20 +45,27 @@ namespace Ixroro
             {
                 Logger.Error("GetMD5", ex);
             }
+            finally
+            {
+                if (myFileStream != null)
+                    myFileStream.Close();
+                asciiCode.Dispose();
+            }
             return strHash;
         }
 
         public static string GetProcessOwner(int processId)
         {
             var query = "Select * From Win32_Process Where ProcessID = " + processId;
-            var searcher = new ManagementObjectSearcher(query);
-            foreach (ManagementObject obj in searcher.Get()) // Get() here!
-            {
-                var argList = new string[] { string.Empty, string.Empty };
-                // GetOwner fills the array in place: index 0 is the user, index 1 the domain.
-                if (Convert.ToInt32(obj.InvokeMethod("GetOwner", argList)) == 0)
-                    return argList[1] + "\\" + argList[0];
-            }
+            using (var searcher = new ManagementObjectSearcher(query))
+            using (var results = searcher.Get())
+                foreach (ManagementObject obj in results) // Get() here!
+                {
+                    var argList = new string[] { string.Empty, string.Empty };
+                    // GetOwner fills the array in place: index 0 is the user, index 1 the domain.
+                    if (Convert.ToInt32(obj.InvokeMethod("GetOwner", argList)) == 0)
+                        return argList[1] + "\\" + argList[0];
+                }
             return "NO OWNER";
         }
 

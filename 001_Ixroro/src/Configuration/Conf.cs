@@ -179,11 +179,12 @@ namespace Ixroro.Configuration
 
             public void Sauve()
             {
+                XmlTextWriter writer = null;
                 try
                 {
                     // Overwrites the whole file; fields not written here, such as IP, NbPt or
                     // dateContrat, are not saved.
-                    XmlTextWriter writer = new XmlTextWriter(path_config_client, System.Text.Encoding.UTF8);
+                    writer = new XmlTextWriter(path_config_client, System.Text.Encoding.UTF8);
                     writer.Formatting = Formatting.Indented;
                     writer.WriteStartDocument();
                     writer.WriteStartElement("config");
@@ -211,13 +212,17 @@ namespace Ixroro.Configuration
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                     writer.Flush();
-                    // If a write throws, the writer is not closed here and the error is only
-                    // logged.
                     writer.Close();
                 }
                 catch (Exception e)
                 {
                     Logger.Error("cClient.Sauve()", e);
+                }
+                finally
+                {
+                    // Also closes the file when a write threw.
+                    if (writer != null)
+                        writer.Close();
                 }
             }
         }

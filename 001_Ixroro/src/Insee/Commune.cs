@@ -101,7 +101,7 @@ namespace Ixroro.Insee
 
                 if (dbDataR.Read())
                 {
-                    if (dbDataR["ARTMAJ"] != null)
+                    if (dbDataR["ARTMAJ"] != DBNull.Value)
                     {
                         ret = dbDataR["NCC"].ToString() + " " + dbDataR["ARTMAJ"].ToString();
                     }
@@ -150,7 +150,7 @@ namespace Ixroro.Insee
 
                 if (dbDataR.Read())
                 {
-                    if (dbDataR["ARTMAJ"] != null)
+                    if (dbDataR["ARTMAJ"] != DBNull.Value)
                     {
                         ret = dbDataR["NCC"].ToString() + " " + dbDataR["ARTMAJ"].ToString();
                     }

@@ -249,8 +249,8 @@ namespace Ixroro.Insee
                 ArrayList Result = GetNumsArrond(CodePostal, Arrond);
                 string Commande = "";
 
-                // An empty first AR value skips the query and returns an empty list.
-                if (Result[0].ToString().Length > 0)
+                // No match, or an empty first AR value, skips the query and returns an empty list.
+                if (Result.Count > 0 && Result[0].ToString().Length > 0)
                 {
                     if (CodePostal.Substring(0, 2) == "20") // CORSE donc CodePostal n'est pas le département
                     {
@@ -395,6 +395,11 @@ namespace Ixroro.Insee
             if (CodePostal.Length > 1 && Canton.Length > 0)
             {
                 ArrayList Result = GetNumsArrond(CodePostal, Canton);
+                // Nothing matches the canton, or the lookup failed.
+                if (Result.Count == 0)
+                {
+                    return List;
+                }
 
                 string CommandeCom = "";
                 string DepCom = null;
@@ -409,7 +414,7 @@ namespace Ixroro.Insee
                     }
                     else
                     {
-                        CommandeCom = "SELECT ARTMAJ,NCC FROM Insee WHERE (DEP='2A' OR DEP='2B')  AND AR=" + SqlNumber(Result[0].ToString()) + " AND (CT Not In (SELECT CT FROM Insee WHERE DEP=@dep2 AND CHEFLIEU>0) OR CT=@ct)";
+                        CommandeCom = "SELECT ARTMAJ,NCC FROM Insee WHERE (DEP='2A' OR DEP='2B')  AND AR=" + SqlNumber(Result[0].ToString()) + " AND (CT Not In (SELECT CT FROM Insee WHERE (DEP='2A' OR DEP='2B') AND CHEFLIEU>0) OR CT=@ct)";
                     }
                 }
                 else
@@ -419,15 +424,13 @@ namespace Ixroro.Insee
                 }
 
                 OleDbCommand DBcommand = new OleDbCommand(CommandeCom, DBconnection);
-                // Parameters bind by position: @dep, then @dep2, then @ct. When @dep is absent
-                // from the SQL, @dep2 is the first placeholder.
+                // Parameters bind by position: @dep, then @dep2, then @ct. Both @dep and @dep2
+                // take the department (2A or 2B for Corsica); without one, only @ct is bound.
                 if (DepCom != null)
                 {
                     DBcommand.Parameters.AddWithValue("@dep", DepCom);
+                    DBcommand.Parameters.AddWithValue("@dep2", DepCom);
                 }
-                // @dep2 always takes the raw first two characters of the postal code, including
-                // "20" for Corsica.
-                DBcommand.Parameters.AddWithValue("@dep2", CodePostal.Substring(0, 2));
                 DBcommand.Parameters.AddWithValue("@ct", Result[1].ToString());
 
                 try
@@ -512,7 +515,8 @@ namespace Ixroro.Insee
                 string compare = StringFormater.Clean(cne);
 
                 OleDbCommand DBcommand = new OleDbCommand("SELECT DEP,COM,ARTMAJ,NCC,CP FROM Insee WHERE DEP=@dep ORDER BY NCC", DBconnection);
-                DBcommand.Parameters.AddWithValue("@dep", cp.Substring(0, 2));
+                // Corsican postal codes start with 20, whereas DEP is 2A or 2B.
+                DBcommand.Parameters.AddWithValue("@dep", cp.StartsWith("20") ? GetDeptCorse(cp) : cp.Substring(0, 2));
 
                 OleDbDataReader DBread = DBcommand.ExecuteReader();
                 while (DBread.Read())
@@ -566,8 +570,8 @@ namespace Ixroro.Insee
                 return "INCORRECT";
             }
 
-            // Codes containing letters, such as the Corsican 2A or 2B, fail this integer check.
-            if (!int.TryParse(insee, out numC))
+            // The Corsican 2A or 2B is the only place letters may stand; the rest must be numeric.
+            if (!int.TryParse(insee.StartsWith("2A") || insee.StartsWith("2B") ? insee.Substring(2) : insee, out numC))
             {
                 return "INCORRECT";
             }
@@ -590,8 +594,9 @@ namespace Ixroro.Insee
                 }
                 dbDataR.Close();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error("Insee.getCommuneFromInsee()", e);
             }
             finally
             {
@@ -712,10 +717,16 @@ namespace Ixroro.Insee
                             List.Add(DBread[1].ToString() + DBread[2].ToString());
                         }
                     }
+                    DBread.Close();
                 }
                 catch (Exception e)
                 {
                     Logger.Error("Insee.GetInseeCP()", e);
+                }
+                // On ferme toujours la connexion 
+                if (DBconn.State == System.Data.ConnectionState.Open)
+                {
+                    DBconn.Close();
                 }
             }
             return List;
@@ -758,8 +769,9 @@ namespace Ixroro.Insee
                     ret = dbCmd.ExecuteScalar().ToString();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Error("Insee.getPaysFromInsee()", e);
             }
             finally
             {

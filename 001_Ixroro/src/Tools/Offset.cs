@@ -53,7 +53,7 @@ namespace Ixroro.Tools
                 throw new Exception("l'id retourné est inférieur au minimum défini !");
             }
             // Throws on overflow if the result leaves the int range.
-            return Convert.ToInt32(_offset) + sourceId;
+            return Convert.ToInt32(_offset + sourceId);
         }
 
         public long GetNewId(long sourceId)
