@@ -197,7 +197,12 @@ namespace Ixroro.SVC
                         return 1;
                     }
                 }
+            }
+            else if (errcode == 0)
+                errcode = 20; //L'installation a échoué : le service arrêté plus haut est redémarré
 
+            if (exitcode == 0 || serviceController != null)
+            {
                 //Démarrage du service
                 try
                 {
@@ -206,8 +211,11 @@ namespace Ixroro.SVC
                     serviceController = new ServiceController("IxroRo");
                     serviceController.Start();
 
+                    int attente = 0;
                     while (serviceController.Status != ServiceControllerStatus.Running)
                     {
+                        if (attente++ == 60)
+                            throw new System.ServiceProcess.TimeoutException("Le service n'a pas démarré en 60 secondes.");
                         Trace.Write(".");
 
                         System.Threading.Thread.Sleep(1000);
@@ -223,13 +231,14 @@ namespace Ixroro.SVC
                     Trace.WriteLine("");
                     Trace.WriteLine("" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " Impossible de démarrer le service.");
                     Trace.WriteLine("Exception : " + exi.Message);
-
+                    errcode = 30;
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLine("");
                     Trace.WriteLine("" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " Exception non gérée lors du démarrage du service.");
                     Trace.WriteLine("Exception : " + ex.Message);
+                    errcode = 30;
                 }
 
                 Trace.WriteLine("" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " **** FIN DE PROCEDURE ****");
