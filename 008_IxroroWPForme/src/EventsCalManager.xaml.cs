@@ -94,8 +94,8 @@ namespace Ixroro.WPForme
 
         #region Private methods
         /// <summary>
-        /// Write errors are swallowed, so a failed save loses the edits without notice. The writer
-        /// is closed in every case.
+        /// A write error is shown to the user, since the edits are then lost. The writer is closed
+        /// in every case.
         /// </summary>
         private void SaveUserEventsCal()
         {
@@ -107,8 +107,9 @@ namespace Ixroro.WPForme
                 serializer.Serialize(writer, _viewModel.ListeEvents);
                 writer.Flush();
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("Une erreur s'est produite lors de l'enregistrement des événements : \n" + ex.Message, "Plateforme IxroRo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
             finally
             {

@@ -89,7 +89,7 @@ namespace Ixroro.WPForme
 				// The newest bulletin blinks for 7 days. For example, one dated 01/03 blinks until
 				// the end of 08/03.
 				DateTime date = DateTime.ParseExact(bulls.ListBulletins[0].Date, "dd/MM/yyyy", new System.Globalization.CultureInfo("fr-FR")).AddDays(7);
-				if (date >= DateTime.Now)
+				if (date >= DateTime.Today)
 				{
 					VisualStateManager.GoToState(this, "NewBulletin", true);
 				}
@@ -112,9 +112,13 @@ namespace Ixroro.WPForme
 			{
 				// The associated icon is turned into PNG bytes for a WPF image. OnLoad decodes the
 				// image at once, so it does not depend on the stream later.
-				System.Drawing.Bitmap b = System.Drawing.Icon.ExtractAssociatedIcon(@"C:" + log.Config.Appli.Executables[exeId].Path).ToBitmap();
+				System.Drawing.Icon ico = System.Drawing.Icon.ExtractAssociatedIcon(@"C:" + log.Config.Appli.Executables[exeId].Path);
+				System.Drawing.Bitmap b = ico.ToBitmap();
 				MemoryStream memoryStr = new MemoryStream();
 				b.Save(memoryStr, ImageFormat.Png);
+				b.Dispose();
+				ico.Dispose();
+				memoryStr.Position = 0;
 				BitmapImage bitmapImg = new BitmapImage();
 				bitmapImg.BeginInit();
 				bitmapImg.CacheOption = BitmapCacheOption.OnLoad;
@@ -238,11 +242,13 @@ namespace Ixroro.WPForme
 
 			MainViewModel vm = Window.GetWindow(this).DataContext as MainViewModel;
 			Log lg = _element as Log;
-			// The service call runs off the UI thread, and its failures are never observed here.
+			// The service call runs off the UI thread; a failure is shown back on the UI thread.
 			Task backup = new Task(() =>
 			{
 				vm.Serv.BackupLogiciel(lg.Id, GetLecteurLog(lg.Config.Appli.Ini.Path));
 			});
+			backup.ContinueWith(t => MessageBox.Show("Une erreur s'est produite lors de la sauvegarde : \n" + t.Exception.InnerException.Message, "Plateforme IxroRo", MessageBoxButton.OK, MessageBoxImage.Exclamation),
+				CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
 			backup.Start();
 		}
 
@@ -274,7 +280,11 @@ namespace Ixroro.WPForme
 						vm1.ResetTmrUpdateCategories();
 						vm1.Serv.ManualUpdate();
 					}
-					catch { }
+					catch (Exception ex)
+					{
+						txtUpdate.Text = "Mise à jour disponible";
+						MessageBox.Show("Une erreur s'est produite lors de la mise à jour : \n" + ex.Message, "Plateforme IxroRo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
 					return;
 
 				case "MaintenanceInProgress":
@@ -325,17 +335,25 @@ namespace Ixroro.WPForme
 					if (!string.IsNullOrEmpty(log.Config.Appli.Executables[_exeId].CmdLine))
 						processInfo.Arguments = log.Config.Appli.Executables[_exeId].CmdLine;
 					process.StartInfo = processInfo;
-					process.Start();
+					try
+					{
+						process.Start();
+					}
+					catch (Exception ex)
+					{
+						MessageBox.Show("Une erreur s'est produite lors du lancement du logiciel : \n" + ex.Message, "Plateforme IxroRo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
 				}
 			}
 			if (_element is Tech)
 			{
 				Tech tech = _element as Tech;
+				ChannelFactory<IIxroroWCF> pipeFactory = null;
 				try
 				{
 					// Remote support is started through the local named-pipe service. The channel
-					// is closed right after the single call.
-					ChannelFactory < IIxroroWCF > pipeFactory = new ChannelFactory<IIxroroWCF>(
+					// is closed right after the single call, and aborted when it fails.
+					pipeFactory = new ChannelFactory<IIxroroWCF>(
 					   new NetNamedPipeBinding { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = 2147483647 },
 					   new EndpointAddress("net.pipe://localhost/Ixroro/Apps"));
 					IIxroroWCF pipeProxy = pipeFactory.CreateChannel();
@@ -345,6 +363,8 @@ namespace Ixroro.WPForme
 				}
 				catch (Exception ex)
 				{
+					if (pipeFactory != null)
+						pipeFactory.Abort();
 					MessageBox.Show("Une erreur s'est produite lors du lancement de la télémaintenance : \n" + ex.Message, "Plateforme IxroRo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 				}
 			}
@@ -406,12 +426,18 @@ namespace Ixroro.WPForme
 									writer.WriteLine(lecteur.Text);
 								}
 							}
-							catch { }
+							catch (Exception ex)
+							{
+								MessageBox.Show("Une erreur s'est produite lors de l'enregistrement du lecteur : \n" + ex.Message, "Plateforme IxroRo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+							}
 						}
 					}
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show("Une erreur s'est produite lors de l'enregistrement du lecteur : \n" + ex.Message, "Plateforme IxroRo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+			}
 			e.Handled = true;
 		}
 	}
