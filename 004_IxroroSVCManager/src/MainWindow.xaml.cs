@@ -324,9 +324,11 @@ namespace Ixroro.SVC.Manager
                 loginClient.Text = config.Login;
                 passwordClient.Text = config.Password;
                 // Imported credentials go through the same checks as a manual save. A login or
-                // password under 3 characters stops that method before client.xml is written, and
-                // no exception is raised, so the import still reports success.
+                // password under 3 characters is not written to client.xml, so the import fails
+                // there and the configuration file stays on disk.
                 saveClient_Click(null, null);
+                if (loginClient.Text.Length < 3 || passwordClient.Text.Length < 3)
+                    throw new InvalidDataException("Identifiant ou mot de passe client trop court.");
                 MessageBox.Show("Import terminé.", "SVC Manager", MessageBoxButton.OK, MessageBoxImage.Information);
                 _viewModel.Serv.ManualUpdate();
                 // The file is deleted only when every step above succeeded. Any exception jumps to
@@ -405,7 +407,8 @@ namespace Ixroro.SVC.Manager
         private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TabControl tabControl = sender as TabControl;
-            if (tabControl != null)
+            // A selection in a list or combo of a tab bubbles up to here too; only the tab's own counts.
+            if (tabControl != null && e.OriginalSource == tabControl)
             {
                 // Leaving the rights tab locks the rights again and clears the user text and the
                 // software list.

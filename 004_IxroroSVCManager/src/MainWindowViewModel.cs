@@ -341,9 +341,9 @@ namespace Ixroro.SVC.Manager
       }
       catch (Exception ex)
       {
-        // The not-installed case is recognised only by this exact French message, so on a system
-        // with another display language a missing service is reported as installed but stopped.
-        if (ex.Message != @"Le service IxroRo est introuvable sur l'ordinateur '.'.")
+        // A missing service is recognised by its Windows error (1060, ERROR_SERVICE_DOES_NOT_EXIST),
+        // whatever the display language.
+        if (!(ex.InnerException is System.ComponentModel.Win32Exception win32 && win32.NativeErrorCode == 1060))
         {
           IsServiceRunning = false;
           IsServiceInstalled = true;
@@ -353,6 +353,10 @@ namespace Ixroro.SVC.Manager
           IsServiceInstalled = false;
           IsServiceRunning = false;
         }//Service non installé
+      }
+      finally
+      {
+        sc?.Dispose();
       }
 
       // Without a running service the pipe is not opened; rights are hidden and the countdown
@@ -368,45 +372,55 @@ namespace Ixroro.SVC.Manager
       // can exceed the binding defaults.
       var netPipe = new NetNamedPipeBinding { MaxBufferSize = int.MaxValue, MaxReceivedMessageSize = 2147483647 };
 
-      // A new factory and channel are created on every tick; the previous ones are replaced
-      // without being closed.
+      // A new factory and channel are created on every tick; the previous ones are aborted first.
+      _pipeFactory?.Abort();
       _pipeFactory = new ChannelFactory<IIxroroWCF>(netPipe, new EndpointAddress(@"net.pipe://localhost/Ixroro/Apps"));
 
       Serv = _pipeFactory.CreateChannel();
 
-      Update = Serv.GetUpdates();
-      UpdateList = Serv.GetUpdateList();
-      MAJProgress = Serv.GetMAJProgress();
+      try
+      {
+        Update = Serv.GetUpdates();
+        UpdateList = Serv.GetUpdateList();
+        MAJProgress = Serv.GetMAJProgress();
 
-      NextCheckUpdate = Serv.GetNextCheckUpdate();
+        NextCheckUpdate = Serv.GetNextCheckUpdate();
 
-      // DateTime(1, 1, 1) is the default DateTime value; when it comes back, the countdown,
-      // interval, rights and client data are left as they were on the previous tick.
-      if (NextCheckUpdate == new DateTime(1, 1, 1)) return;
+        // DateTime(1, 1, 1) is the default DateTime value; when it comes back, the countdown,
+        // interval, rights and client data are left as they were on the previous tick.
+        if (NextCheckUpdate == new DateTime(1, 1, 1)) return;
 
-      var ts = DateTime.Now.Subtract(_nextCheckUpdate);
+        var ts = DateTime.Now.Subtract(_nextCheckUpdate);
 
-      TempRestant = Convert.ToInt32(ts.TotalSeconds);
+        TempRestant = Convert.ToInt32(ts.TotalSeconds);
 
-      UpdateInterval = Serv.GetInterval();
+        UpdateInterval = Serv.GetInterval();
 
-      Droits = Serv.GetAutorisationPoste();
+        Droits = Serv.GetAutorisationPoste();
 
-      // Without categories in the update data there are no rights to configure, so the rights
-      // panel is hidden.
-      if (Update.Categories == null) DroitsAvailable = false;//Pas de fichier de mise à jour, pas de droit à récupérer
+        // Without categories in the update data there are no rights to configure, so the rights
+        // panel is hidden.
+        if (Update.Categories == null) DroitsAvailable = false;//Pas de fichier de mise à jour, pas de droit à récupérer
 
-      // Each call to GetClientConfiguration is a separate pipe round trip; a null result skips the
-      // credentials, contract date and blocked software.
-      if(Serv.GetClientConfiguration() == null) return;
+        // Each call to GetClientConfiguration is a separate pipe round trip; a null result skips the
+        // credentials, contract date and blocked software.
+        if(Serv.GetClientConfiguration() == null) return;
 
-      IdClient = Serv.GetClientConfiguration().Login;
+        IdClient = Serv.GetClientConfiguration().Login;
 
-      PasswordClient = Serv.GetClientConfiguration().Password;
+        PasswordClient = Serv.GetClientConfiguration().Password;
 
-      DateFinContrat = Serv.GetContractDate().ToString("dd/MM/yyyy");
+        DateFinContrat = Serv.GetContractDate().ToString("dd/MM/yyyy");
 
-      _blockLogs = Serv.GetBlockLogs();
+        _blockLogs = Serv.GetBlockLogs();
+      }
+      catch (CommunicationException)
+      {
+        // The service stopped or its pipe closed after the status check: as without a running
+        // service, rights are hidden and the countdown reads zero.
+        DroitsAvailable = false;
+        TempRestant = 0;
+      }
     }
 
     #endregion Evenements
