@@ -29,6 +29,7 @@ namespace Ixroro.Secure
 
         private string _exeName;
         private FileStream _fs;
+        private TextWriterTraceListener _listener;
         private string _username;
 
         ChannelFactory<IIxroroWCF> pipeFactory;
@@ -43,8 +44,8 @@ namespace Ixroro.Secure
             // Append mode keeps earlier traces; a second instance in the same process adds another
             // listener on the same file.
             _fs = new FileStream(@"c:\euro\Ixroro.Secure.log", FileMode.Append, FileAccess.Write, FileShare.Write);
-            TextWriterTraceListener myTextListener = new TextWriterTraceListener(_fs);
-            Trace.Listeners.Add(myTextListener);
+            _listener = new TextWriterTraceListener(_fs);
+            Trace.Listeners.Add(_listener);
             Trace.AutoFlush = true;
 
             int processId = System.Diagnostics.Process.GetCurrentProcess().Id;
@@ -126,8 +127,9 @@ namespace Ixroro.Secure
             }
             finally
             {
-                // Runs on every path, so the trace listener writes nothing to the file after the
-                // first call.
+                // Runs on every path: the listener is removed with its stream, so nothing is written
+                // to the file after the first call, and a later instance's traces do not reach it.
+                Trace.Listeners.Remove(_listener);
                 _fs.Close();
                 _fs.Dispose();
             }
