@@ -167,9 +167,8 @@ namespace Ixroro.SVC
                         wcfClient.ManualUpdate();
                         break;
                 }
-                // ReadLine returns null when input is closed; null never equals "0", so the loop
-                // keeps reading.
-                ligneagerer = Console.ReadLine();
+                // ReadLine returns null when input is closed, which ends the loop like "0".
+                ligneagerer = Console.ReadLine() ?? "0";
             }
 
             // OnStop is protected as well and takes no arguments, hence the null argument list.

@@ -307,6 +307,7 @@ namespace Ixroro.SVC.WCF
          var subkey = hklm.OpenSubKey(@"SOFTWARE\Ixroro\Plateforme", true);
          if (subkey == null) subkey = hklm.CreateSubKey(@"SOFTWARE\Ixroro\Plateforme");
          subkey.SetValue("AutorisationPosteObject", _srlz.Serialize(_autorisationPoste));
+         subkey.Close();
       }
 
       public void SetBlockLogs(List<BlockLog> blockLog)
@@ -316,6 +317,7 @@ namespace Ixroro.SVC.WCF
          var subkey = hklm.OpenSubKey(@"SOFTWARE\Ixroro\Plateforme", true);
          if (subkey == null) subkey = hklm.CreateSubKey(@"SOFTWARE\Ixroro\Plateforme");
          subkey.SetValue("AppBlockWithReason", _srlz.Serialize(blockLog));
+         subkey.Close();
       }
 
       public string GetUsersGroup()
@@ -329,6 +331,7 @@ namespace Ixroro.SVC.WCF
          var subkey = hklm.OpenSubKey(@"SOFTWARE\Ixroro\Plateforme", true);
          if (subkey == null) subkey = hklm.CreateSubKey(@"SOFTWARE\Ixroro\Plateforme");
          subkey.SetValue("UsersGroup", usersGroup);
+         subkey.Close();
          _usersGroup = usersGroup;
       }
 
