@@ -657,7 +657,7 @@ namespace Ixroro.Configuration
         public string GetMD5(string FilePath)
         {
             MD5CryptoServiceProvider MD5 = new MD5CryptoServiceProvider();
-	        FileStream FM;
+	        FileStream FM = null;
 	        byte[] result;
 	        string md5sum = "";
 
@@ -688,6 +688,12 @@ namespace Ixroro.Configuration
 	        {
                 Logger.Error("GetMD5", ex);
 	        }
+            finally
+            {
+                if (FM != null)
+                    FM.Close();
+                MD5.Dispose();
+            }
 
             return md5sum;
         }
