@@ -159,7 +159,7 @@ namespace Ixroro.Tests
         [Fact]
         public void ServiceStartsUnderMonoService()
         {
-            var start = new ProcessStartInfo("mono-service", "-d:\"" + Dir + "\" -l:\"" + Dir + "/svc.lock\" \"" + UpdaterTests.Built("003_IxroroSVC", "Ixroro.SVC.exe") + "\" -debug")
+            var start = new ProcessStartInfo("mono-service", "-d:\"" + Dir + "\" -l:\"" + Dir + "/svc.lock\" \"" + UpdaterTests.Built("Ixroro.SVC", "Ixroro.SVC.exe") + "\" -debug")
             { WorkingDirectory = Dir, UseShellExecute = false };
             start.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + _port;
             Process.Start(start).WaitForExit();

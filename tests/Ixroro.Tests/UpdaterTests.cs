@@ -15,7 +15,7 @@ namespace Ixroro.Tests
 
         internal int RunUpdater()
         {
-            var start = new ProcessStartInfo("mono", "\"" + Built("006_IxroroSVC", "Ixroro.SVC.Updater.exe") + "\"")
+            var start = new ProcessStartInfo("mono", "\"" + Built("Ixroro.SVC.Updater", "Ixroro.SVC.Updater.exe") + "\"")
             {
                 WorkingDirectory = Dir,
                 UseShellExecute = false,
