@@ -20,8 +20,7 @@ namespace Ixroro.SVC
         /// </summary>
         static void Main(string[] args)
         {
-            ServiceBase[] ServicesToRun1;
-            ServicesToRun1 = new ServiceBase[] 
+            ServiceBase[] ServicesToRun = new ServiceBase[] 
             { 
                new svc() 
             };
@@ -39,12 +38,12 @@ namespace Ixroro.SVC
                             case "-install":
                                 // InstallHelper runs the [RunInstaller] classes in this assembly;
                                 // the "/u" flag below reverses them.
-                                string[] mParams ={ Assembly.GetExecutingAssembly().Location };
-                                ManagedInstallerClass.InstallHelper(mParams);
+                                string[] installParams ={ Assembly.GetExecutingAssembly().Location };
+                                ManagedInstallerClass.InstallHelper(installParams);
                                 return;
                             case "-uninstall":
-                                string[] mParams_1 ={ "/u", Assembly.GetExecutingAssembly().Location };
-                                ManagedInstallerClass.InstallHelper(mParams_1);
+                                string[] uninstallParams ={ "/u", Assembly.GetExecutingAssembly().Location };
+                                ManagedInstallerClass.InstallHelper(uninstallParams);
                                 return;
 
                         }
@@ -81,9 +80,9 @@ namespace Ixroro.SVC
             // Without a user session the process was launched by the service control manager and
             // must hand control to ServiceBase.Run.
             if(Environment.UserInteractive)
-                RunInteractive(ServicesToRun1);
+                RunInteractive(ServicesToRun);
             else
-                ServiceBase.Run(ServicesToRun1);
+                ServiceBase.Run(ServicesToRun);
         }
 
         static void RunInteractive(ServiceBase[] servicesToRun)
@@ -127,8 +126,8 @@ namespace Ixroro.SVC
                 switch (ligneagerer)
                 {
                     case "1":
-                        Dictionary<int, string> Test = wcfClient.GetPendingUpdate();
-                        foreach(var item  in  Test)
+                        Dictionary<int, string> pendingUpdates = wcfClient.GetPendingUpdate();
+                        foreach(var item  in  pendingUpdates)
                         {
                             Console.WriteLine("log " + item.Key.ToString() + " => " + item.Value);
                         }
@@ -146,10 +145,7 @@ namespace Ixroro.SVC
 
                         wcfClient.SetClientConfiguration(c);
 
-                        List<int> LogSurveyApp = new List<int>() { 1,5,29 };
-                       
-
-                        AutorisationPoste AutorisationPoste = new AutorisationPoste()
+                        AutorisationPoste autorisationPoste = new AutorisationPoste()
                         {
                             Users = new Dictionary<string, AutorisationPosteUser>() { 
                                 {"jdoe", new AutorisationPosteUser(){DroitLogiciels =new List<int>(){1,5,29}, InfoStatus= new List<int>() }},
@@ -160,7 +156,7 @@ namespace Ixroro.SVC
 
                         // The three users get different rights lists (1, 5, 29 / 1, 29 / 5, 29) so
                         // the per-user filtering can be observed.
-                        wcfClient.SetAutorisationPoste(AutorisationPoste,true);
+                        wcfClient.SetAutorisationPoste(autorisationPoste,true);
 
                         // Runs after both settings are sent, so the update uses the configuration
                         // and rights just pushed.
