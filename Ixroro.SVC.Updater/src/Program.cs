@@ -7,8 +7,6 @@ namespace Ixroro.SVC
     using System.Linq;
     using System.ServiceProcess;
 
-    using System.Web.Script.Serialization;
-
     using Ixroro.SVC.XML;
 
 
@@ -35,7 +33,7 @@ namespace Ixroro.SVC
 
             Process[] pArray = Process.GetProcesses();
 
-            bool appsStopped = false;
+            bool deferUpdate = false;
             List<string> executables = GetIxroroExecutables();
 
             //Recherche des processes d'exécutables Ixroro
@@ -45,15 +43,15 @@ namespace Ixroro.SVC
                 {
                     if (executables.Contains(p.ProcessName.ToLower()))
                     {
-                        appsStopped = true;   //Dans ce cas, on ne déploie pas la mise à jour
+                        deferUpdate = true;   //Dans ce cas, on ne déploie pas la mise à jour
 
                         break;
                     }
                 }
             }
-            else appsStopped = true; //Si la liste des exécutables comporte moins d'un élément, on ne déploie pas la mise à jour
+            else deferUpdate = true; //Si la liste des exécutables comporte moins d'un élément, on ne déploie pas la mise à jour
 
-            if (appsStopped)
+            if (deferUpdate)
             {
                 Trace.WriteLine("" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " **** DEPLOIEMENT DE LA MISE A JOUR REPORTE ****");
 
@@ -65,11 +63,11 @@ namespace Ixroro.SVC
             //Arrêt des apps Ixroro légères avant de déployer la mise à jour
             Trace.WriteLine("" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " Arrêt des applications Plateforme, Manager et ModulSauve");
 
-            List<string> mlapps = new List<string>(new string[] { "ixroro.wpforme", "ixroro.svc.manager", "modulsauve" });
+            List<string> lightApps = new List<string>(new string[] { "ixroro.wpforme", "ixroro.svc.manager", "modulsauve" });
 
             foreach (Process p in pArray)
             {
-                if (mlapps.Contains(p.ProcessName.ToLower()))
+                if (lightApps.Contains(p.ProcessName.ToLower()))
                 {
                     Trace.Write("" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " Arrêt de " + p.ProcessName + "...");
 
@@ -264,14 +262,13 @@ namespace Ixroro.SVC
 
             try
             {
-                JavaScriptSerializer jSerializer = new JavaScriptSerializer();
                 System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
 
                 xDoc.Load(@"c:\euro\upg\update" + chanStr + ".xml");
 
                 object objectOut;
 
-                Utils.XMLNodeToObject((System.Xml.XmlNode)xDoc.SelectSingleNode("/update"), typeof(Updates), out objectOut);
+                Utils.XMLNodeToObject(xDoc.SelectSingleNode("/update"), typeof(Updates), out objectOut);
 
                 update = (Updates)objectOut;
             }
