@@ -68,7 +68,7 @@ namespace Ixroro.SVC.Manager
         {
             try
             {
-                var ass = new ServiceController { ServiceName = "IxroRo" };
+                var service = new ServiceController { ServiceName = "IxroRo" };
                 List<string> args = new List<string>();
 
                 // The boxes are not three-state, so IsChecked is never null here.
@@ -79,10 +79,10 @@ namespace Ixroro.SVC.Manager
 
                 // The flags reach the service as its start arguments, for example "-debug" and
                 // "-beta" when both boxes are checked.
-                ass.Start(args.ToArray());
+                service.Start(args.ToArray());
                 // WaitForStatus throws a TimeoutException after 10 seconds. The catch below shows
                 // it like any other start failure.
-                ass.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
+                service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
             }
             catch (Exception ex)
             {
@@ -94,10 +94,10 @@ namespace Ixroro.SVC.Manager
         {
             try
             {
-                var ass = new ServiceController("IxroRo");
-                ass.Stop();
+                var service = new ServiceController("IxroRo");
+                service.Stop();
                 // Stopping is given 30 seconds, three times the start wait.
-                ass.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
             }
             catch (Exception ex)
             {
@@ -226,8 +226,7 @@ namespace Ixroro.SVC.Manager
                             log.AutoriseUser = true;
                         // GetBlockLogs may hold no entry for this Id. In that case BlockLog is
                         // null.
-                        var blocklog = _viewModel.GetBlockLogs().FirstOrDefault(b => b.Id == logiciel.Id);
-                        log.BlockLog = blocklog;
+                        log.BlockLog = _viewModel.GetBlockLogs().FirstOrDefault(b => b.Id == logiciel.Id);
                         list.Add(log);
                     }
                     lstLogiciels.ItemsSource = list;

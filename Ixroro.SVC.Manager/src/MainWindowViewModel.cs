@@ -298,8 +298,7 @@ namespace Ixroro.SVC.Manager
 
             while (sLine != null)
             {
-              var tmpLog = new LoggerItem(sLine);
-              FullLog.Add(tmpLog);
+              FullLog.Add(new LoggerItem(sLine));
               sLine = reader.ReadLine();
             }
           }
@@ -370,7 +369,7 @@ namespace Ixroro.SVC.Manager
 
       // Buffer and message size are raised to the Int32 maximum because the update list and rights
       // can exceed the binding defaults.
-      var netPipe = new NetNamedPipeBinding { MaxBufferSize = int.MaxValue, MaxReceivedMessageSize = 2147483647 };
+      var netPipe = new NetNamedPipeBinding { MaxBufferSize = int.MaxValue, MaxReceivedMessageSize = int.MaxValue };
 
       // A new factory and channel are created on every tick; the previous ones are aborted first.
       _pipeFactory?.Abort();
@@ -386,9 +385,9 @@ namespace Ixroro.SVC.Manager
 
         NextCheckUpdate = Serv.GetNextCheckUpdate();
 
-        // DateTime(1, 1, 1) is the default DateTime value; when it comes back, the countdown,
+        // DateTime.MinValue is the default DateTime value; when it comes back, the countdown,
         // interval, rights and client data are left as they were on the previous tick.
-        if (NextCheckUpdate == new DateTime(1, 1, 1)) return;
+        if (NextCheckUpdate == DateTime.MinValue) return;
 
         var ts = DateTime.Now.Subtract(_nextCheckUpdate);
 
