@@ -124,10 +124,10 @@ namespace Ixroro.WPForme
 
                 DateTime startOfMonth = new DateTime(value.Year, value.Month, 1);
 
-                // Offset back to the Monday on or before the 1st. Sunday is 0: a month starting
-                // Wednesday (3) gives 1-3 = -2. One starting Sunday gives 1, corrected to -6. One
-                // starting Monday gives 0.
-                int dayOfWeek = (int)(1 + DayOfWeek.Sunday) - (int)startOfMonth.DayOfWeek;
+                // Offset back to the Monday on or before the 1st. Monday is 1 and Sunday 0: a month
+                // starting Wednesday (3) gives 1-3 = -2. One starting Sunday gives 1, corrected to -6.
+                // One starting Monday gives 0.
+                int dayOfWeek = (int)DayOfWeek.Monday - (int)startOfMonth.DayOfWeek;
                 if (dayOfWeek > 0)
                     dayOfWeek -= 7;
                 int iCount = 0;
@@ -151,7 +151,7 @@ namespace Ixroro.WPForme
                 {
                     // Dates are compared as yyyyMMdd strings, so the time of day is ignored.
                     iCount = (from jour in ListeEvents
-                              where (jour as EventsCalEvent).Date.ToString("yyyyMMdd") == startDate.AddDays(i).ToString("yyyyMMdd")
+                              where jour.Date.ToString("yyyyMMdd") == startDate.AddDays(i).ToString("yyyyMMdd")
                               select jour).Count();
                     percentEnd = 0;
                     Brush dayBrush = Brushes.White;
@@ -166,7 +166,7 @@ namespace Ixroro.WPForme
                         stopQuantity = (double)1 / iCount;
                     }
                     foreach (EventsCalEvent jour in (from jour in ListeEvents
-                                                     where (jour as EventsCalEvent).Date.ToString("yyyyMMdd") == startDate.AddDays(i).ToString("yyyyMMdd")
+                                                     where jour.Date.ToString("yyyyMMdd") == startDate.AddDays(i).ToString("yyyyMMdd")
                                                      select jour).OrderBy(jour => jour.Date))
                     {
                         // With a single event the day uses its colour as a solid brush. With none

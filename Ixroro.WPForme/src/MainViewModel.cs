@@ -21,7 +21,7 @@ namespace Ixroro.WPForme
     public class MainViewModel : BindableBase
     {
         private readonly ChannelFactory<IIxroroWCF> _pipeFactory = new ChannelFactory<IIxroroWCF>(
-            new NetNamedPipeBinding { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = 2147483647 },
+            new NetNamedPipeBinding { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = Int32.MaxValue },
             new EndpointAddress("net.pipe://localhost/Ixroro/Apps"));
 
         private List<BindingCategorie> _categories = new List<BindingCategorie>();

@@ -276,9 +276,9 @@ namespace Ixroro.WPForme
 					txtUpdate.Text = "Veuillez patienter...";
 					try
 					{
-						MainViewModel vm1 = Window.GetWindow(this).DataContext as MainViewModel;
-						vm1.ResetTmrUpdateCategories();
-						vm1.Serv.ManualUpdate();
+						MainViewModel vm = Window.GetWindow(this).DataContext as MainViewModel;
+						vm.ResetTmrUpdateCategories();
+						vm.Serv.ManualUpdate();
 					}
 					catch (Exception ex)
 					{
@@ -308,10 +308,10 @@ namespace Ixroro.WPForme
 						// The pause gives a process just started by an earlier click time to
 						// appear before the check.
 						Thread.Sleep(750);
-						foreach (Process prsList in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(@"C:" + log.Config.Appli.Executables[_exeId].Path)))
+						foreach (Process runningProcess in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(@"C:" + log.Config.Appli.Executables[_exeId].Path)))
 						{
 							using (ManagementObjectSearcher srch =
-								new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessID='" + prsList.Id +"'"))
+								new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessID='" + runningProcess.Id +"'"))
 							{
 								foreach (System.Management.ManagementObject mgmtObj in srch.Get())
 								{
@@ -354,7 +354,7 @@ namespace Ixroro.WPForme
 					// Remote support is started through the local named-pipe service. The channel
 					// is closed right after the single call, and aborted when it fails.
 					pipeFactory = new ChannelFactory<IIxroroWCF>(
-					   new NetNamedPipeBinding { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = 2147483647 },
+					   new NetNamedPipeBinding { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = Int32.MaxValue },
 					   new EndpointAddress("net.pipe://localhost/Ixroro/Apps"));
 					IIxroroWCF pipeProxy = pipeFactory.CreateChannel();
 

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Expression.Blend.SampleData.TuileSampleDataSource;
 
 namespace Expression.Blend.SampleData.TuileSampleDataSource
 {
