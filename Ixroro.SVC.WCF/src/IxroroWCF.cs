@@ -439,8 +439,8 @@ namespace Ixroro.SVC.WCF
 
       public void ResetLog(int idLog, string nomLog)
       {
-         var toReturn = new ResetLogEventArgs { IdLog = idLog, NomLog = nomLog };
-         FireResetLog(this, toReturn);
+         var eventArgs = new ResetLogEventArgs { IdLog = idLog, NomLog = nomLog };
+         FireResetLog(this, eventArgs);
       }
 
       /// <summary>
