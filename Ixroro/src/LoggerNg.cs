@@ -136,7 +136,7 @@ namespace Ixroro
             {
                 // TryParse overwrites this with DateTime.MinValue on failure, so an unparsed date
                 // also ends up as year 1.
-                DateHeure = new DateTime(1, 1, 1);
+                DateHeure = DateTime.MinValue;
                 DateTime.TryParse(items[0], out _dateHeure);
                 // Brackets around the module are kept as written, and "ERR " with its space can
                 // fail Enum.Parse, sending that line to the catch.

@@ -15,16 +15,15 @@ namespace Ixroro
         /// </summary>
         public static string GetMD5(FileInfo inputFile)
         {
-            var asciiCode = new MD5CryptoServiceProvider();
+            var md5 = new MD5CryptoServiceProvider();
             var strHash = "";
-            var hashMD5 = new byte[128];
             FileStream myFileStream = null;
             try
             {
                 if (File.Exists(inputFile.FullName))
                 {
                     myFileStream = File.Open(inputFile.FullName, FileMode.Open, FileAccess.Read);
-                    hashMD5 = asciiCode.ComputeHash(myFileStream);
+                    var hashMD5 = md5.ComputeHash(myFileStream);
                     foreach (var b in hashMD5)
                     {
                         // Pads single-digit bytes so each byte is two characters, for example 0x0A
@@ -49,7 +48,7 @@ namespace Ixroro
             {
                 if (myFileStream != null)
                     myFileStream.Close();
-                asciiCode.Dispose();
+                md5.Dispose();
             }
             return strHash;
         }

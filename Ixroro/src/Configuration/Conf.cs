@@ -87,7 +87,7 @@ namespace Ixroro.Configuration
                         {
                             // A missing version attribute throws and stops the whole load, leaving
                             // every field unset.
-                            Version = Int16.Parse(xn.Attributes["version"].Value.ToString());
+                            Version = Int16.Parse(xn.Attributes["version"].Value);
                             xn1 = xn.FirstChild;
                             // Clients
                             while (xn1.Name != "client")
@@ -102,39 +102,39 @@ namespace Ixroro.Configuration
                                 switch (xn2.Name)
                                 {
                                     case "dept":
-                                        this.Dept = xn2.InnerText.ToString(); break;
+                                        this.Dept = xn2.InnerText; break;
                                     case "arrond":
-                                        this.Arrond = xn2.InnerText.ToString(); break;
+                                        this.Arrond = xn2.InnerText; break;
                                     case "canton":
-                                        this.Canton = xn2.InnerText.ToString(); break;
+                                        this.Canton = xn2.InnerText; break;
                                     case "insee":
-                                        this.Insee = xn2.InnerText.ToString(); break;
+                                        this.Insee = xn2.InnerText; break;
                                     case "collectivite":
-                                        this.Collectivite = xn2.InnerText.ToString(); break;
+                                        this.Collectivite = xn2.InnerText; break;
                                     case "adresse":
-                                        this.Adresse = xn2.InnerText.ToString(); break;
+                                        this.Adresse = xn2.InnerText; break;
                                     case "complement":
-                                        this.Complement = xn2.InnerText.ToString(); break;
+                                        this.Complement = xn2.InnerText; break;
                                     case "cp":
-                                        this.CP = xn2.InnerText.ToString(); break;
+                                        this.CP = xn2.InnerText; break;
                                     case "commune":
-                                        this.Commune = xn2.InnerText.ToString(); break;
+                                        this.Commune = xn2.InnerText; break;
                                     case "tel":
-                                        this.Tel = xn2.InnerText.ToString(); break;
+                                        this.Tel = xn2.InnerText; break;
                                     case "fax":
-                                        this.Fax = xn2.InnerText.ToString(); break;
+                                        this.Fax = xn2.InnerText; break;
                                     case "ordo":
-                                        this.Ordo = xn2.InnerText.ToString(); break;
+                                        this.Ordo = xn2.InnerText; break;
                                     case "ordo_fonc":
-                                        this.Ordo_Fonc = xn2.InnerText.ToString(); break;
+                                        this.Ordo_Fonc = xn2.InnerText; break;
                                     case "ordo_titre":
-                                        this.Ordo_Titre = xn2.InnerText.ToString(); break;
+                                        this.Ordo_Titre = xn2.InnerText; break;
                                     case "login":
-                                        this.Login = xn2.InnerText.ToString(); break;
+                                        this.Login = xn2.InnerText; break;
                                     case "password":
-                                        this.Password = xn2.InnerText.ToString(); break;
+                                        this.Password = xn2.InnerText; break;
                                     case "email":
-                                        this.Email = xn2.InnerText.ToString(); break;
+                                        this.Email = xn2.InnerText; break;
                                 }
                                 xn2 = xn2.NextSibling;
                             }

@@ -103,7 +103,7 @@ namespace Ixroro.Tools
             {
                 throw new ArgumentNullException("minDestination", "Le caractère fourni est null");
             }
-            if (IsValidChar((int)minDestination) == false)
+            if (IsValidChar(minDestination) == false)
             {
                 throw new ArgumentOutOfRangeException("minDestination", "Le caractère fourni doit être inclus dans [A-Z] ou [a-z]");
             }
