@@ -98,7 +98,7 @@ namespace Ixroro.Configuration
 
                         if (node.Name == "config")
                         {
-                            Version = Int16.Parse(node.Attributes["version"].Value.ToString());
+                            Version = Int16.Parse(node.Attributes["version"].Value);
                             cfg_node = node.FirstChild;
                             while (cfg_node.Name != "client")
                             {
@@ -484,7 +484,7 @@ namespace Ixroro.Configuration
                             writer.WriteAttributeString("md5", md5);
                             writer.WriteEndElement();
 
-                            setup.Id = short.Parse(Logiciel[i].Id.ToString());
+                            setup.Id = Logiciel[i].Id;
                             setup.MD5Sum = md5;
                             MD5Setup.Add(setup);
                         }
@@ -591,7 +591,7 @@ namespace Ixroro.Configuration
                             subChild = subChild.NextSibling;
                         }
 
-                        Logiciel.Insert((int)c1.Id, c1);
+                        Logiciel.Insert(c1.Id, c1);
 
                         child = child.NextSibling;
                     }
@@ -779,17 +779,17 @@ namespace Ixroro.Configuration
             {
                 if (File.Exists(Config_Path))
                 {
-                    StreamReader r1 = new StreamReader(Config_Path);
-                    string line = r1.ReadLine();
+                    StreamReader reader = new StreamReader(Config_Path);
+                    string line = reader.ReadLine();
                     while (line != null)
                     {
                         if (line.Length == 2)
                         {
                             Lecteur = line;
                         }
-                        line = r1.ReadLine();
+                        line = reader.ReadLine();
                     }
-                    r1.Close();
+                    reader.Close();
                 }
             }
 

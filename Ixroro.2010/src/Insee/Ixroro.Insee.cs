@@ -496,7 +496,7 @@ namespace Ixroro.Insee
         /// </summary>
         public string getCommuneFromInsee(string insee)
         {
-            StringBuilder test = new StringBuilder(); 
+            StringBuilder result = new StringBuilder(); 
             OleDbConnection DB_conn = new OleDbConnection(DBconn_string);
             OleDbCommand sqlCommand = null;
             OleDbDataReader dr = null;
@@ -522,8 +522,8 @@ namespace Ixroro.Insee
                 // Only the first matching row is read.
                 if (dr.Read())
                 {
-                    if (dr["ARTMAJ"].ToString() != "") test.Append(dr["ARTMAJ"].ToString() + " ");
-                    test.Append(dr["NCC"].ToString());
+                    if (dr["ARTMAJ"].ToString() != "") result.Append(dr["ARTMAJ"].ToString() + " ");
+                    result.Append(dr["NCC"].ToString());
                 }
 
                 dr.Close();          
@@ -539,7 +539,7 @@ namespace Ixroro.Insee
                 DB_conn.Close();
                 DB_conn.Dispose();
             }             
-            return test.ToString();
+            return result.ToString();
         }
         
 	}
