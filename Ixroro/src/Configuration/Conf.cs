@@ -78,65 +78,65 @@ namespace Ixroro.Configuration
                     try
                     {
                         doc.Load(xml);
-                        XmlNode xn = doc.DocumentElement;
-                        XmlNode xn1 = doc.DocumentElement;
-                        XmlNode xn2 = doc.DocumentElement;
+                        XmlNode node = doc.DocumentElement;
+                        XmlNode cfg_node = doc.DocumentElement;
+                        XmlNode child = doc.DocumentElement;
 
 
-                        if (xn.Name == "config")
+                        if (node.Name == "config")
                         {
                             // A missing version attribute throws and stops the whole load, leaving
                             // every field unset.
-                            Version = Int16.Parse(xn.Attributes["version"].Value);
-                            xn1 = xn.FirstChild;
+                            Version = Int16.Parse(node.Attributes["version"].Value);
+                            cfg_node = node.FirstChild;
                             // Clients
-                            while (xn1.Name != "client")
-                                xn1 = xn1.NextSibling;
+                            while (cfg_node.Name != "client")
+                                cfg_node = cfg_node.NextSibling;
 
-                            xn2 = xn1.FirstChild;
+                            child = cfg_node.FirstChild;
 
-                            while (xn2 != null)
+                            while (child != null)
                             {
                                 // Unknown elements are ignored; a repeated element keeps its last
                                 // value.
-                                switch (xn2.Name)
+                                switch (child.Name)
                                 {
                                     case "dept":
-                                        this.Dept = xn2.InnerText; break;
+                                        this.Dept = child.InnerText; break;
                                     case "arrond":
-                                        this.Arrond = xn2.InnerText; break;
+                                        this.Arrond = child.InnerText; break;
                                     case "canton":
-                                        this.Canton = xn2.InnerText; break;
+                                        this.Canton = child.InnerText; break;
                                     case "insee":
-                                        this.Insee = xn2.InnerText; break;
+                                        this.Insee = child.InnerText; break;
                                     case "collectivite":
-                                        this.Collectivite = xn2.InnerText; break;
+                                        this.Collectivite = child.InnerText; break;
                                     case "adresse":
-                                        this.Adresse = xn2.InnerText; break;
+                                        this.Adresse = child.InnerText; break;
                                     case "complement":
-                                        this.Complement = xn2.InnerText; break;
+                                        this.Complement = child.InnerText; break;
                                     case "cp":
-                                        this.CP = xn2.InnerText; break;
+                                        this.CP = child.InnerText; break;
                                     case "commune":
-                                        this.Commune = xn2.InnerText; break;
+                                        this.Commune = child.InnerText; break;
                                     case "tel":
-                                        this.Tel = xn2.InnerText; break;
+                                        this.Tel = child.InnerText; break;
                                     case "fax":
-                                        this.Fax = xn2.InnerText; break;
+                                        this.Fax = child.InnerText; break;
                                     case "ordo":
-                                        this.Ordo = xn2.InnerText; break;
+                                        this.Ordo = child.InnerText; break;
                                     case "ordo_fonc":
-                                        this.Ordo_Fonc = xn2.InnerText; break;
+                                        this.Ordo_Fonc = child.InnerText; break;
                                     case "ordo_titre":
-                                        this.Ordo_Titre = xn2.InnerText; break;
+                                        this.Ordo_Titre = child.InnerText; break;
                                     case "login":
-                                        this.Login = xn2.InnerText; break;
+                                        this.Login = child.InnerText; break;
                                     case "password":
-                                        this.Password = xn2.InnerText; break;
+                                        this.Password = child.InnerText; break;
                                     case "email":
-                                        this.Email = xn2.InnerText; break;
+                                        this.Email = child.InnerText; break;
                                 }
-                                xn2 = xn2.NextSibling;
+                                child = child.NextSibling;
                             }
                         }
                     }
