@@ -530,68 +530,68 @@ namespace Ixroro.Configuration
                     child = cfg_node.FirstChild;
                     while (child != null)
                     {
-                        Conf.cLogiciel c1 = new Conf.cLogiciel();
+                        Conf.cLogiciel logiciel = new Conf.cLogiciel();
                         subChild = child.FirstChild;
                         while (subChild != null)
                         {
                             switch (subChild.Name)
                             {
                                 case "id":
-                                    c1.Id = short.Parse(subChild.InnerText);
+                                    logiciel.Id = short.Parse(subChild.InnerText);
                                     break;
 
                                 case "nom":
-                                    c1.Nom = subChild.InnerText;
+                                    logiciel.Nom = subChild.InnerText;
                                     break;
 
                                 case "exe_path":
                                     {
-                                        c1.Exe_Path = subChild.InnerText;
+                                        logiciel.Exe_Path = subChild.InnerText;
                                         if (File.Exists(subChild.InnerText))
                                         {
-                                            c1.Install = true;
-                                            c1.Exe_Date = File.GetLastWriteTime(subChild.InnerText);
-                                            c1.Md5 = null;
+                                            logiciel.Install = true;
+                                            logiciel.Exe_Date = File.GetLastWriteTime(subChild.InnerText);
+                                            logiciel.Md5 = null;
                                         }
-                                        else { c1.Install = false; }
+                                        else { logiciel.Install = false; }
                                         break;
                                     }
 
                                 case "url":
-                                    c1.Url = subChild.InnerText;
+                                    logiciel.Url = subChild.InnerText;
                                     break;
 
                                 case "conf_path":
                                     {
-                                        c1.Conf_Path = subChild.InnerText;
+                                        logiciel.Conf_Path = subChild.InnerText;
                                         if (subChild.InnerText.Length > 0)
                                         {
-                                            c1.Lecteur = GetLecteur(subChild.InnerText);
+                                            logiciel.Lecteur = GetLecteur(subChild.InnerText);
                                         }
                                         break;
                                     }
 
                                 case "logcat":
-                                    c1.Categorie = int.Parse(subChild.InnerText);
+                                    logiciel.Categorie = int.Parse(subChild.InnerText);
                                     break;
 
                                 case "data_path":
-                                    c1.Data_Path = subChild.InnerText;
+                                    logiciel.Data_Path = subChild.InnerText;
                                     break;
 
                                 case "data_path_64":
-                                    c1.Data_Path_64 = subChild.InnerText;
+                                    logiciel.Data_Path_64 = subChild.InnerText;
                                     break;
 
                                 case "save_by_ex":
-                                    c1.SaveByEx = bool.Parse(subChild.InnerText);
+                                    logiciel.SaveByEx = bool.Parse(subChild.InnerText);
                                     break;
 
                             }
                             subChild = subChild.NextSibling;
                         }
 
-                        Logiciel.Insert(c1.Id, c1);
+                        Logiciel.Insert(logiciel.Id, logiciel);
 
                         child = child.NextSibling;
                     }
@@ -633,11 +633,11 @@ namespace Ixroro.Configuration
                         while (child != null)
                         {
                             id = int.Parse(child.InnerText);
-                            Conf.cCategorie c1 = new Conf.cCategorie();
-                            c1.Id = id;
-                            c1.Nom = child.Attributes["value"].Value;
+                            Conf.cCategorie categorie = new Conf.cCategorie();
+                            categorie.Id = id;
+                            categorie.Nom = child.Attributes["value"].Value;
 
-                            Categories.Insert(id, c1);
+                            Categories.Insert(id, categorie);
                             child = child.NextSibling;
                         }
                     }

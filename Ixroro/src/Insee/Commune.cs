@@ -22,7 +22,7 @@ namespace Ixroro.Insee
         /// </summary>
         public Commune(string insee)
         {
-            cInsee nbs = new cInsee();
+            cInsee cin = new cInsee();
 
             // Defaults are set before the query, so a missing row, a short code or a failed lookup
             // leaves an empty commune with CP "00000".
@@ -56,7 +56,7 @@ namespace Ixroro.Insee
                     this.Arrond = getArrondFromInsee(this.Insee, dbDataR["AR"].ToString());
                     // The department name comes from the postal code, but DeptNum comes from the
                     // code passed in.
-                    this.Dept = nbs.GetDept(this.CP);
+                    this.Dept = cin.GetDept(this.CP);
                     this.DeptNum = insee.Substring(0, 2);
 
                 }
