@@ -72,7 +72,7 @@ namespace Ixroro.WPForme
 				using (var sr = new System.IO.StreamReader(response.GetResponseStream(), Encoding.UTF8))
 					token = sr.ReadToEnd();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				MessageBox.Show("Une erreur s'est produite lors de la connexion au support.\nVérifiez le fonctionnement de votre connexion internet puis réessayez.",
 					"Erreur Authentification support Zendesk", MessageBoxButton.OK, MessageBoxImage.Hand);
