@@ -656,8 +656,8 @@ namespace Ixroro.Configuration
         //GetMD5
         public string GetMD5(string FilePath)
         {
-            MD5CryptoServiceProvider MD5 = new MD5CryptoServiceProvider();
-	        FileStream FM = null;
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+	        FileStream myFileStream = null;
 	        byte[] result;
 	        string md5sum = "";
 
@@ -665,8 +665,8 @@ namespace Ixroro.Configuration
 	        {
 		        if(File.Exists(FilePath))
 		        {
-                    FM = File.Open(FilePath, FileMode.Open, FileAccess.Read);
-                    result = MD5.ComputeHash(FM);
+                    myFileStream = File.Open(FilePath, FileMode.Open, FileAccess.Read);
+                    result = md5.ComputeHash(myFileStream);
 
                     foreach (byte b in result)
                     {
@@ -680,7 +680,7 @@ namespace Ixroro.Configuration
                         }
                     }
 
-                    FM.Close();
+                    myFileStream.Close();
 		        }	        
 	        }
 
@@ -690,9 +690,9 @@ namespace Ixroro.Configuration
 	        }
             finally
             {
-                if (FM != null)
-                    FM.Close();
-                MD5.Dispose();
+                if (myFileStream != null)
+                    myFileStream.Close();
+                md5.Dispose();
             }
 
             return md5sum;
